@@ -1,0 +1,148 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+using zenvavo.Http.ExtendedClient;
+using zenvavo.Http.API;
+
+using static zenvavo.Http.Proxies.TParsingProxies_API;
+
+namespace zenvavo.Http.Loaders;
+
+public class LoaderExtended : LoaderProxifiedAbstract
+{
+    public LoaderExtended(TParsingProxiesMode proxymode, string source) : base(proxymode, source)
+    {
+    }
+
+    protected override Task<LoaderAbstract.LoaderInstanceAbstract> CreateLoaderInstance() => Task.FromResult((LoaderAbstract.LoaderInstanceAbstract)new LoaderExtendedClientInstance(this));
+
+    public List<string> Cookies { get; set; }
+
+    public bool UpdateCookies { get; set; }
+
+    public Encoding Encoding { get; set; }
+
+    public class LoaderExtendedClientInstance : LoaderProxifiedAbstractInstance
+    {
+        public HttpClientExtended Client { get; private set; }
+
+        public LoaderExtended ParentExtendedLoader { get; }
+
+        public LoaderExtendedClientInstance(LoaderExtended parentLoader) : base(parentLoader)
+        {
+            ParentExtendedLoader = parentLoader;
+        }
+
+        public virtual Task<HttpClientExtended> InitExtendedClient()
+        {
+            HttpClientExtended client = new()
+            {
+                Setting_Proxy = Proxy,
+                Setting_Useragent = string.IsNullOrEmpty(ParentExtendedLoader.FixedUseragent) ? Useragent : ParentExtendedLoader.FixedUseragent,
+                Setting_UpdateCookies = ParentExtendedLoader.UpdateCookies,
+                Encoding = ParentExtendedLoader.Encoding
+            };
+
+            // Cookies are preset only when the list is non-null and non-empty.
+            if (ParentExtendedLoader?.Cookies?.Any() == true)
+                client.CookiesAdd(ParentExtendedLoader.Cookies);
+
+            return Task.FromResult(client);
+        }
+
+        public override async Task<(string pagesource, int responsecode)> LoadPageAsync(string url, object requestParameters)
+        {
+            // The client is created lazily on first use, so the proxy and user agent are those
+            // held by the instance at that moment, not at construction.
+            if (Client == null)
+            {
+                var client = await InitExtendedClient().ConfigureAwait(false);
+                Client = client;
+            }
+
+            // Client-native parameters are passed through unchanged; no encoding fallback or POST
+            // detection is applied to them.
+            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams c_params)
+            {
+                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, c_params).ConfigureAwait(false);
+
+                // A missing response is reported as status 0 with null content rather than as an
+                // exception, so callers must treat 0 as "no response".
+                return (result?.Pagesource, result?.Responsecode ?? 0);
+            }
+            else if (requestParameters is HttpRequestParams a_params)
+            {
+                HttpClientExtended.HttpClientExtendedRequestParams cparameters = new()
+                {
+                    PostParams = a_params.PostParams,
+                    Encoding = a_params.Encoding ?? ParentExtendedLoader.Encoding,
+                    Referer = a_params.Referer,
+                    RequestXMLHttpRequest = a_params.RequestXMLHttpRequest
+                };
+
+                // POST is chosen only when there is at least one form field; null or empty
+                // PostParams leave the request method at its default.
+                if (a_params?.PostParams?.Any() == true)
+                    cparameters.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
+
+                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, cparameters).ConfigureAwait(false);
+
+                return (result?.Pagesource, result?.Responsecode ?? 0);
+            }
+
+            // Any other parameter type, including null, falls back to a request with no
+            // parameters.
+            HttpClientExtended.HttpClientExtendedResponse resultnull = await Client.LoadPageAsync(url, null).ConfigureAwait(false);
+
+            return (resultnull?.Pagesource, resultnull?.Responsecode ?? 0);
+        }
+
+        public override async Task<(int responsecode, string filename)> LoadFileAsync(string url, string filename, object taskIdentifier, object requestParameters)
+        {
+            if (Client == null)
+            {
+                var client = await InitExtendedClient().ConfigureAwait(false);
+                Client = client;
+            }
+
+            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams c_params)
+            {
+                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, c_params).ConfigureAwait(false);
+
+                // The returned filename is always the one passed in, whatever the response.
+                return (result?.Responsecode ?? 0, filename);
+            }
+            else if (requestParameters is HttpRequestParams a_params)
+            {
+                HttpClientExtended.HttpClientExtendedRequestParams cparameters = new()
+                {
+                    PostParams = a_params.PostParams,
+                    Encoding = a_params.Encoding ?? ParentExtendedLoader.Encoding,
+                    Referer = a_params.Referer,
+                    RequestXMLHttpRequest = a_params.RequestXMLHttpRequest
+                };
+
+                if (a_params?.PostParams?.Any() == true)
+                    cparameters.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
+
+                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, cparameters).ConfigureAwait(false);
+
+                return (result?.Responsecode ?? 0, filename);
+            }
+
+            HttpClientExtended.HttpClientExtendedFileResponse resultnull = await Client.LoadFileAsync(url, filename, null).ConfigureAwait(false);
+
+            return (resultnull?.Responsecode ?? 0, filename);
+        }
+
+        public override void Dispose()
+        {
+            // Dispose does nothing when no page or file was ever loaded, because the client is
+            // created only on first load.
+            if (Client != null)
+                Client.Dispose();
+        }
+    }
+}

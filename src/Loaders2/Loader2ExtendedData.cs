@@ -1,0 +1,26 @@
+using System;
+using System.Net.Http;
+using System.Net.Security;
+using zenvavo.Common.Network;
+
+using zenvavo.Http.Loaders2.Models;
+using zenvavo.Http.ExtendedClient;
+using zenvavo.Http.Proxies;
+using System.Security.Cryptography.X509Certificates;
+
+namespace zenvavo.Http.Loaders2
+{
+    /// <summary>
+    /// Instance data that also holds an HTTP client; disposing it disposes the client, which
+    /// DisposeLoaderInstanceAsync relies on.
+    /// </summary>
+    public class Loader2ExtendedData: Loader2InstanceProxifiedData, IDisposable
+    {
+        public HttpClientExtended? Client { get; set; }
+
+        public void Dispose()
+        {
+            Client?.Dispose();
+        }
+    }
+}
