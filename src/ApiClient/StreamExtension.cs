@@ -34,8 +34,8 @@ internal static class StreamExtension
 
         return Task.Factory.StartNew(() =>
         {
-            // Disposing the writer closes the stream, so callers cannot write to it afterwards.
-            using var jtw = new JsonTextWriter(new StreamWriter(stream));
+            // The stream is left open, so the caller can still write to it and close it.
+            using var jtw = new JsonTextWriter(new StreamWriter(stream, leaveOpen: true));
                                     
             serializer.Serialize(jtw, instance);
             jtw.Flush();
