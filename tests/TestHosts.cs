@@ -36,6 +36,33 @@ public sealed class TestServer : IDisposable
         });
     }
 
+    public const string Russian = "Привет, мир";
+
+    /// <summary>
+    /// Answers /utf8 and /cp1251 with a page, /missing with 404, /setcookie with a cookie, and any other
+    /// path with the body it was sent.
+    /// </summary>
+    public static TestServer Echo() => new((request, body, response) =>
+    {
+        switch (request.Url.AbsolutePath)
+        {
+            case "/utf8": Send(response, Russian); break;
+            case "/cp1251": Send(response, CodePagesEncodingProvider.Instance.GetEncoding(1251).GetBytes(Russian), "text/html"); break;
+            case "/missing": response.StatusCode = 404; break;
+            case "/setcookie": response.AppendHeader("Set-Cookie", "fresh=1; Path=/"); break;
+            default: Send(response, body); break;
+        }
+    });
+
+    public HttpListenerRequest Last
+    {
+        get
+        {
+            lock (Seen)
+                return Seen.Last().Request;
+        }
+    }
+
     public static void Send(HttpListenerResponse response, byte[] body, string contentType = "text/html; charset=utf-8")
     {
         response.ContentType = contentType;
