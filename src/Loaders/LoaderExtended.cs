@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 
 using zenvavo.Http.ExtendedClient;
-using zenvavo.Http.API;
 
 using static zenvavo.Http.Proxies.TParsingProxies_API;
 

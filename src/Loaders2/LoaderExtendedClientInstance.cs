@@ -4,12 +4,10 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
-using zenvavo.Http.Cookie;
 using Exception = System.Exception;
-using zenvavo.WebProxy;
 using static zenvavo.Http.ExtendedClient.HttpClientExtended;
 using zenvavo.Http.Loaders;
-using zenvavo.Http.Loaders.LoaderProxifiedAbstract;
+using static zenvavo.Http.Loaders.LoaderProxifiedAbstract;
 using static zenvavo.Http.Loaders.LoaderAbstract;
 using System.Net.Http.Headers;
 using zenvavo.Http.ExtendedClient;
@@ -58,7 +56,7 @@ namespace zenvavo.Http.Loaders2
         /// <param name="url"></param>
         /// <param name="requestParameters"></param>
         /// <returns></returns>
-        public override async Task<(string Pagesource, int Responsecode)> LoadPageAsync(string url, object requestParameters)
+        public override async Task<(string pagesource, int responsecode)> LoadPageAsync(string url, object requestParameters)
         {
             // если клиент не создан, создать
             if (Client == null)
@@ -117,7 +115,7 @@ namespace zenvavo.Http.Loaders2
         /// <param name="taskIdentifier">Идентификатор задачи, если использовались задачи</param>
         /// <param name="requestParameters">Доп. параметры запроса</param>
         /// <returns>filename</returns>
-        public override async Task<(int Responsecode, string filename)> LoadFileAsync(string url, string filename, object taskIdentifier, object requestParameters)
+        public override async Task<(int responsecode, string filename)> LoadFileAsync(string url, string filename, object taskIdentifier, object requestParameters)
         {
             // если клиент не создан, создать
             if (Client == null)
