@@ -3,7 +3,6 @@ using System;
 using System.Threading.Tasks;
 using System.Threading;
 using zenvavo.Http.Proxies;
-using zenvavo.Http.Loaders2.Models;
 
 namespace zenvavo.Http.Loaders2
 {
@@ -107,21 +106,20 @@ namespace zenvavo.Http.Loaders2
             {
                 if (data.Proxy != null)
                 {
-                    Proxies.BadRequestEmpty(data.Proxy);
-                    Proxies.ReportSuccess(data.Proxy);
+                    Proxies.ReportFailure(data.Proxy);
                     switch (data.Proxy.GetPrefferableProxyType())
                     {
-                        case TProxyType.ptHttp: Interlocked.Increment(ref GoodRequest_Http); break;
-                        case TProxyType.ptHttpConnect: Interlocked.Increment(ref GoodRequest_ptHttpConnect); break;
-                        case TProxyType.ptSocks5: Interlocked.Increment(ref GoodRequest_Socks5); break;
-                        case TProxyType.ptSocks4: Interlocked.Increment(ref GoodRequest_Socks4); break;
+                        case TProxyType.ptHttp: Interlocked.Increment(ref BadRequest_Http); break;
+                        case TProxyType.ptHttpConnect: Interlocked.Increment(ref BadRequest_ptHttpConnect); break;
+                        case TProxyType.ptSocks5: Interlocked.Increment(ref BadRequest_Socks5); break;
+                        case TProxyType.ptSocks4: Interlocked.Increment(ref BadRequest_Socks4); break;
                     }
                 }
                 if (string.IsNullOrEmpty(data.Useragent) == false)
                 {
-                    Useragents.BadRequestEmpty(data.Useragent);
+                    Useragents.ReportFailure(data.Useragent);
                 }
-                this.FailedSeries = 0;
+                Interlocked.Increment(ref this.FailedSeries);
             }
         }
 
@@ -145,7 +143,7 @@ namespace zenvavo.Http.Loaders2
                 return Useragents?.GetRandom() ?? zenvavo.Http.ExtendedClient.MyLibReplacementForHttp.DefaultUserAgent;
             }
 
-            var pdata = new Loader2InstanceProxifiedData();
+            var pdata = (Loader2InstanceProxifiedData)data;
             // The base creates the instance around pdata before the proxy and agent are filled in;
             // the instance keeps that reference, so the later assignments are visible through it.
             Task<Loader2Instance?> result = base.InitializeLoaderInstance(pdata);

@@ -1,4 +1,4 @@
-using zenvavo.Http.ExtendedClient.HttpClientExtended2;
+using static zenvavo.Http.ExtendedClient.HttpClientExtended;
 using zenvavo.Http.Proxies;
 using System.Collections.Generic;
 using System.Text;
@@ -6,13 +6,13 @@ using System.Threading.Tasks;
 
 namespace zenvavo.Http.Loaders2
 {
-	public class Loader2ProxifiedInstanceData
+	public class Loader2InstanceProxifiedData
 	{
 		public TProxyValue? Proxy { get; set; }
 		public string? Useragent { get; set; }
 	}
 
-	public class Loader2Extended : Loader2AbstractProxified<Loader2ExtendedRequest, Loader2ExtendedInstanceData>
+	public class Loader2Extended : Loader2AbstractProxified<Loader2ExtendedRequest, Loader2ExtendedData>
 	{
 
 		// settings
@@ -32,7 +32,7 @@ namespace zenvavo.Http.Loaders2
 		/// and encoding settings, into the instance's client. All workers receive the same cookie
 		/// list and encoding.
 		/// </summary>
-		protected override Task InitInstanceDataAsync(Loader2ExtendedRequest request, Loader2ExtendedInstanceData instancedata)
+		protected override Task InitInstanceDataAsync(Loader2ExtendedRequest request, Loader2ExtendedData instancedata)
 		{
 			instancedata.Client.Setting_Proxy = instancedata.Proxy;
 			instancedata.Client.Setting_Useragent = instancedata.Useragent;
@@ -47,7 +47,7 @@ namespace zenvavo.Http.Loaders2
 		/// Returns null when the client gives no response, so callers must tell a missing result
 		/// apart from a page with an error code.
 		/// </summary>
-		protected override async Task<Loader2PageResult?> InstancePerformLoadPageAsync(Loader2ExtendedRequest request, Loader2ExtendedInstanceData instancedata)
+		protected override async Task<Loader2PageResult?> InstancePerformLoadPageAsync(Loader2ExtendedRequest request, Loader2ExtendedData instancedata)
 		{
 			var response = await instancedata.Client.LoadPageAsync(request.Url, request.RequestParameters);
 			if (response != null)
@@ -64,7 +64,7 @@ namespace zenvavo.Http.Loaders2
 		/// The result keeps the requested filename even when the file was not written. Fileexists
 		/// reports whether it was.
 		/// </summary>
-		protected override async Task<Loader2FileResult?> InstancePerformLoadFileAsync(Loader2ExtendedRequest request, string filename, Loader2ExtendedInstanceData instancedata)
+		protected override async Task<Loader2FileResult?> InstancePerformLoadFileAsync(Loader2ExtendedRequest request, string filename, Loader2ExtendedData instancedata)
 		{
 			var response = await instancedata.Client.LoadFileAsync(request.Url, filename, request.RequestParameters);
 			if (response!=null)

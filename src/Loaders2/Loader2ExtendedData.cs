@@ -1,9 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Net.Security;
-using zenvavo.Common.Network;
 
-using zenvavo.Http.Loaders2.Models;
 using zenvavo.Http.ExtendedClient;
 using zenvavo.Http.Proxies;
 using System.Security.Cryptography.X509Certificates;
@@ -16,7 +14,7 @@ namespace zenvavo.Http.Loaders2
     /// </summary>
     public class Loader2ExtendedData: Loader2InstanceProxifiedData, IDisposable
     {
-        public HttpClientExtended? Client { get; set; }
+        public HttpClientExtended? Client { get; set; } = new();
 
         public void Dispose()
         {

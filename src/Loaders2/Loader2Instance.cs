@@ -58,6 +58,7 @@ namespace zenvavo.Http.Loaders2
         }
         public void Dispose()
         {
+            Loader.DisposeLoaderInstanceAsync(this).Wait();
         }
     }
 }
