@@ -106,8 +106,9 @@ public class HttpClientExtended : IDisposable
         client ??= TMyHttp.InitHttpClient(new HttpClientHandler { UseCookies = Setting_UpdateCookies },
             Setting_UpdateCookies ? cookies : null, url, Setting_Useragent, GetWebProxy());
 
-        using var request = new HttpRequestMessage(requestParams?.RequestMethod == HttpClientExtendedRequestMethod.Post ? HttpMethod.Post : HttpMethod.Get, url);
-        if (requestParams?.RequestMethod == HttpClientExtendedRequestMethod.Post)
+        var post = requestParams?.RequestMethod == HttpClientExtendedRequestMethod.Post;
+        using var request = new HttpRequestMessage(post ? HttpMethod.Post : HttpMethod.Get, url);
+        if (post)
             request.Content = new FormUrlEncodedContent(requestParams.PostParams?.Select(x => new KeyValuePair<string, string>(x.Item1, x.Item2)) ?? []);
         if (!string.IsNullOrEmpty(requestParams?.Referer))
             request.Headers.TryAddWithoutValidation("Referer", requestParams.Referer);

@@ -43,6 +43,4 @@ public class TProxyValue
     }
 
     public TProxyType GetPrefferableProxyType() => ProxyType;
-
-    public override string ToString() => Address;
 }
