@@ -119,9 +119,8 @@ namespace zenvavo.Http
             using (var response = await client.GetAsync(url))
             using (var content = response.Content)
             {
-                // The full Content-Type is compared, so "image/png; charset=..." matches none of
-                // the types below and throws.
-                var _mime = content.Headers.ContentType?.ToString();
+                // Only the media type is compared, so parameters after ";" do not prevent a match.
+                var _mime = content.Headers.ContentType?.MediaType;
                 responseCode = (int)response.StatusCode;
                 if (response.StatusCode == HttpStatusCode.OK && content != null)
                 {
@@ -197,13 +196,9 @@ namespace zenvavo.Http
             }
             return false;
         }
-        /// <summary>
-        /// Blocks on GetAsync inside an async method, so the calling thread waits for the response
-        /// headers.
-        /// </summary>
         public static async Task<string> LoadFileToDirectoryAsync(HttpClient client, string url, string path)
         {
-            using (var response = client.GetAsync(url).Result)
+            using (var response = await client.GetAsync(url))
             using (var content = response.Content)
             {
                 // Path.GetFileName strips directories from the server name, and "." and ".." are

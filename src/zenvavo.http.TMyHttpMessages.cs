@@ -8,8 +8,7 @@ namespace zenvavo.Http
     public static class HttpContentExtensions
     {
         /// <summary>
-        /// This variant disposes the stream when the using block exits, before the returned copy
-        /// task finishes.
+        /// The returned task closes the file when the copy ends, and fails where the copy failed.
         /// </summary>
         public static Task ReadAsFileAsyncGLYUCHNOEUG(this HttpContent content, string filename, bool overwrite)
         {
@@ -22,14 +21,13 @@ namespace zenvavo.Http
             FileStream fileStream = null;
             try
             {
-                using (fileStream = new FileStream(pathname, FileMode.Create, FileAccess.Write, FileShare.None))
-                {
-                    return content.CopyToAsync(fileStream).ContinueWith(
-                        (copyTask) =>
-                        {
-                            fileStream.Close();
-                        });
-                }
+                fileStream = new FileStream(pathname, FileMode.Create, FileAccess.Write, FileShare.None);
+                return content.CopyToAsync(fileStream).ContinueWith(
+                    (copyTask) =>
+                    {
+                        fileStream.Close();
+                        copyTask.GetAwaiter().GetResult();
+                    });
             }
             catch (Exception)
             {
@@ -42,8 +40,7 @@ namespace zenvavo.Http
             }
         }
         /// <summary>
-        /// Any failure opening or writing the file is swallowed, so callers learn of it only by
-        /// checking whether the file exists.
+        /// A failure opening or writing the file is thrown to the caller.
         /// </summary>
         public static async Task ReadAsFileAsync(this HttpContent content, string filename, bool overwrite)
         {
@@ -60,6 +57,7 @@ namespace zenvavo.Http
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -1,4 +1,6 @@
 using zenvavo.Http.Loaders2;
+using zenvavo.Http.ExtendedClient;
+using zenvavo.Http.Proxies;
 using static zenvavo.Http.Proxies.TParsingProxies_API;
 using static zenvavo.Http.Tests.TestServer;
 
@@ -42,17 +44,23 @@ public class Loader2ExtendedTests
         var cached = await loader.LoadFileAsync(server.Url + "missing", filename, null);
         Assert.Equal((200, true), (cached.Responsecode, cached.Fileexists));
         Assert.Single(server.Seen);
+        loader.ReportGoodRequest(cached.InstanceIndex);
+        Assert.Contains("waitlist: 1, cached: 1", loader.Stat());
         File.Delete(filename);
     }
 
     [Fact]
-    public async Task ARequestOfAnotherType_GivesNull()
+    public async Task ARequestOfAnotherType_GivesNull_AndItsInstanceIsReportedBad()
     {
         using var server = Echo();
         using var loader = new Loader2Extended(TParsingProxiesMode.pmNoProxies);
 
         Assert.Null(await loader.LoadPageAsync(server.Url, "not a request"));
         Assert.Empty(server.Seen);
+
+        loader.ReportGoodRequest((await loader.LoadPageAsync(server.Url, null)).InstanceIndex);
+        Assert.Null(await loader.LoadFileAsync(server.Url, Path.Combine(Directory.CreateTempSubdirectory().FullName, "page.html"), "not a request"));
+        Assert.Contains("waitlist: 0, cached: 0, requery: 1.00", loader.Stat());
     }
 
     [Fact]
@@ -62,7 +70,7 @@ public class Loader2ExtendedTests
         using var proxy = TestHosts.Tinyproxy();
         var list = Path.Combine(proxy.Folder, "proxies.txt");
         File.WriteAllText(list, $"127.0.0.1:{proxy.Port}\n");
-        using var loader = new Loader2Extended(TParsingProxiesMode.pmFile, list);
+        using var loader = new Loader2Extended(TParsingProxiesMode.pmFile, list) { FixedUseragent = MyLibReplacementForHttp.DefaultUserAgent };
 
         loader.ReportGoodRequest((await loader.LoadPageAsync(server.Url, null)).InstanceIndex);
         for (var i = 0; i < 3; i++)
@@ -72,6 +80,7 @@ public class Loader2ExtendedTests
         Assert.Contains("FailedSeries: 3", stat);
         Assert.Contains("Proxies: 0 / 1", stat);
         Assert.Contains("http: 1 / 3 (25", stat);
+        Assert.Equal(new TProxiesStat(4, 1), loader.Useragents.Stat);
         Assert.All(server.Seen, seen => Assert.Contains("tinyproxy", seen.Request.Headers["Via"]));
     }
 }

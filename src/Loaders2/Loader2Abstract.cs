@@ -7,7 +7,7 @@ namespace zenvavo.Http.Loaders2;
 /// <summary>
 /// Pool of loader instances: an instance is taken from InstancesCache (or newly made), used for one
 /// request, parked in InstancesWaitList under its InstanceIndex, and leaves the wait list only when
-/// the caller reports a good or bad result for that index.
+/// the caller reports a good or bad result for that index; a load without a result reports itself bad.
 /// </summary>
 public abstract class Loader2Abstract : IHttpLoader2, IDisposable, IAsyncDisposable
 {
@@ -65,8 +65,8 @@ public abstract class Loader2Abstract : IHttpLoader2, IDisposable, IAsyncDisposa
                 //destroy
                 if (instance.StatGoodRequests > 0)
                 {
-                    StatGoodRequests += instance.StatGoodRequests;
-                    StatInstancesDisposed += 1;
+                    Interlocked.Add(ref StatGoodRequests, instance.StatGoodRequests);
+                    Interlocked.Increment(ref StatInstancesDisposed);
                 }
                 instance.Dispose();
             }
@@ -161,8 +161,11 @@ public abstract class Loader2Abstract : IHttpLoader2, IDisposable, IAsyncDisposa
             }
             
             // The instance is parked whether or not the load finished or timed out; it stays out
-            // of the pool until the caller reports on InstanceIndex.
+            // of the pool until the caller reports on InstanceIndex. A null result carries no
+            // index, so the failure is reported here.
             CashingInstanceToWaitList(instance);
+            if (result == null)
+                ReportBadRequest(instance.InstanceIndex);
         }
         return result;
     }
@@ -196,14 +199,16 @@ public abstract class Loader2Abstract : IHttpLoader2, IDisposable, IAsyncDisposa
                 {
                     instance.StatRequestsAmount++;
                     result = await instance.LoadFileAsync(url, filename, request);
-                    // Skipped when the load throws, since the catch below takes over.
-                    CashingInstanceToWaitList(instance);
                 }
             }
             catch
             {
 
             }
+            // As in LoadPageAsync: parked until the caller reports, or reported here without a result.
+            CashingInstanceToWaitList(instance);
+            if (result == null)
+                ReportBadRequest(instance.InstanceIndex);
         }
 
         // A successful file check forces a 200 response code, overriding whatever the instance
