@@ -68,43 +68,42 @@ namespace zenvavo.Http.Loaders2
             }
 
             // получим объект с типом запроса
-            if(requestParameters is HttpClientExtendedRequestParams)
+            if(requestParameters is HttpClientExtendedRequestParams clientParams)
             {
                 // Parameters already in the client's own type are passed through unchanged, so
                 // their method and encoding are used as given.
-                var result = await Client.LoadPageAsync(url, (HttpClientExtendedRequestParams)requestParameters);
+                var result = await Client.LoadPageAsync(url, clientParams);
                 // A null result from the client gives a null page source and response code 0, so
                 // callers must treat 0 as "no response".
                 return (result?.Pagesource, result?.Responsecode ?? 0);
             }
 
             // получим объект с пост-параметрами
-            if (requestParameters is HttpRequestParams)
+            if (requestParameters is HttpRequestParams httpRequestParams)
             {
-                var clippingedParams = (HttpRequestParams)requestParameters;
                 // HttpRequestParams are mapped field by field into the client's parameter type. A
                 // null Encoding falls back to the parent loader's encoding.
-                var httpRequestParams = new HttpClientExtendedRequestParams()
+                var requestParams = new HttpClientExtendedRequestParams()
                 {
-                    PostParams = clippingedParams.PostParams,
-                    Encoding = clippingedParams.Encoding ?? ParentExtendedLoader.Encoding,
-                    Referer = clippingedParams.Referer,
-                    RequestXMLHttpRequest = clippingedParams.RequestXMLHttpRequest,
+                    PostParams = httpRequestParams.PostParams,
+                    Encoding = httpRequestParams.Encoding ?? ParentExtendedLoader.Encoding,
+                    Referer = httpRequestParams.Referer,
+                    RequestXMLHttpRequest = httpRequestParams.RequestXMLHttpRequest,
                 };
                 // The request becomes POST only when at least one post field exists. A null or
                 // empty PostParams leaves the method at the client's default.
-                if (clippingedParams?.PostParams?.Any() == true)
+                if (httpRequestParams?.PostParams?.Any() == true)
                 {
-                    httpRequestParams.RequestMethod = HttpClientExtendedRequestMethod.Post;
+                    requestParams.RequestMethod = HttpClientExtendedRequestMethod.Post;
                 }
-                var result = await Client.LoadPageAsync(url, httpRequestParams);
+                var result = await Client.LoadPageAsync(url, requestParams);
                 return (result?.Pagesource, result?.Responsecode ?? 0);
             }
 
             // Any other parameter object, including null, is ignored and the page is loaded with
             // no request settings.
-            var responce = await Client.LoadPageAsync(url, null);
-            return (responce?.Pagesource, responce?.Responsecode ?? 0);
+            var response = await Client.LoadPageAsync(url, null);
+            return (response?.Pagesource, response?.Responsecode ?? 0);
         }
 
         /// <summary>
@@ -124,9 +123,9 @@ namespace zenvavo.Http.Loaders2
             }
 
             // если передан объект запроса в HttpClientExtended
-            if (requestParameters is HttpClientExtendedRequestParams)
+            if (requestParameters is HttpClientExtendedRequestParams clientParams)
             {
-                var result = await Client.LoadFileAsync(url, filename, (HttpClientExtendedRequestParams)requestParameters);
+                var result = await Client.LoadFileAsync(url, filename, clientParams);
                 // The filename passed in is always returned as given, whether or not the download
                 // succeeded. Only the response code tells the outcome, and it is 0 when there was
                 // no result.
@@ -134,11 +133,10 @@ namespace zenvavo.Http.Loaders2
             }
 
             // если пришел запрос в этом виде
-            if (requestParameters is HttpRequestParams)
+            if (requestParameters is HttpRequestParams httpRequestParams) //да, передается именно так
             {
                 // Same mapping and POST rule as in LoadPageAsync; keep the two in step.
-                var httpRequestParams = (HttpRequestParams)requestParameters; //да, передается именно так
-                HttpClientExtendedRequestParams clippingedParams = new HttpClientExtendedRequestParams()
+                HttpClientExtendedRequestParams requestParams = new HttpClientExtendedRequestParams()
                 {
                     PostParams = httpRequestParams.PostParams,
                     Encoding = httpRequestParams.Encoding ?? ParentExtendedLoader.Encoding,
@@ -147,15 +145,15 @@ namespace zenvavo.Http.Loaders2
                 };
                 if (httpRequestParams?.PostParams?.Any() == true)
                 {
-                    clippingedParams.RequestMethod = HttpClientExtendedRequestMethod.Post;
+                    requestParams.RequestMethod = HttpClientExtendedRequestMethod.Post;
                 }
-                var result = await Client.LoadFileAsync(url, filename, clippingedParams);
+                var result = await Client.LoadFileAsync(url, filename, requestParams);
                 return (result?.Responsecode ?? 0, filename);
             }
 
             // иначе если пришел запрос без параметров
-            var responce = await Client.LoadFileAsync(url, filename, null);
-            return (responce?.Responsecode ?? 0, filename);
+            var response = await Client.LoadFileAsync(url, filename, null);
+            return (response?.Responsecode ?? 0, filename);
         }
 
         public override void Dispose()
