@@ -57,83 +57,81 @@ public class LoaderExtended : LoaderProxifiedAbstract
             // held by the instance at that moment, not at construction.
             if (Client == null)
             {
-                var client = await InitExtendedClient().ConfigureAwait(false);
-                Client = client;
+                Client = await InitExtendedClient().ConfigureAwait(false);
             }
 
             // Client-native parameters are passed through unchanged; no encoding fallback or POST
             // detection is applied to them.
-            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams c_params)
+            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams clientParams)
             {
-                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, c_params).ConfigureAwait(false);
+                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, clientParams).ConfigureAwait(false);
 
                 // A missing response is reported as status 0 with null content rather than as an
                 // exception, so callers must treat 0 as "no response".
                 return (result?.Pagesource, result?.Responsecode ?? 0);
             }
-            else if (requestParameters is HttpRequestParams a_params)
+            else if (requestParameters is HttpRequestParams httpRequestParams)
             {
-                HttpClientExtended.HttpClientExtendedRequestParams cparameters = new()
+                HttpClientExtended.HttpClientExtendedRequestParams requestParams = new()
                 {
-                    PostParams = a_params.PostParams,
-                    Encoding = a_params.Encoding ?? ParentExtendedLoader.Encoding,
-                    Referer = a_params.Referer,
-                    RequestXMLHttpRequest = a_params.RequestXMLHttpRequest
+                    PostParams = httpRequestParams.PostParams,
+                    Encoding = httpRequestParams.Encoding ?? ParentExtendedLoader.Encoding,
+                    Referer = httpRequestParams.Referer,
+                    RequestXMLHttpRequest = httpRequestParams.RequestXMLHttpRequest
                 };
 
                 // POST is chosen only when there is at least one form field; null or empty
                 // PostParams leave the request method at its default.
-                if (a_params?.PostParams?.Any() == true)
-                    cparameters.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
+                if (httpRequestParams?.PostParams?.Any() == true)
+                    requestParams.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
 
-                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, cparameters).ConfigureAwait(false);
+                HttpClientExtended.HttpClientExtendedResponse result = await Client.LoadPageAsync(url, requestParams).ConfigureAwait(false);
 
                 return (result?.Pagesource, result?.Responsecode ?? 0);
             }
 
             // Any other parameter type, including null, falls back to a request with no
             // parameters.
-            HttpClientExtended.HttpClientExtendedResponse resultnull = await Client.LoadPageAsync(url, null).ConfigureAwait(false);
+            HttpClientExtended.HttpClientExtendedResponse response = await Client.LoadPageAsync(url, null).ConfigureAwait(false);
 
-            return (resultnull?.Pagesource, resultnull?.Responsecode ?? 0);
+            return (response?.Pagesource, response?.Responsecode ?? 0);
         }
 
         public override async Task<(int responsecode, string filename)> LoadFileAsync(string url, string filename, object taskIdentifier, object requestParameters)
         {
             if (Client == null)
             {
-                var client = await InitExtendedClient().ConfigureAwait(false);
-                Client = client;
+                Client = await InitExtendedClient().ConfigureAwait(false);
             }
 
-            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams c_params)
+            if (requestParameters is HttpClientExtended.HttpClientExtendedRequestParams clientParams)
             {
-                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, c_params).ConfigureAwait(false);
+                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, clientParams).ConfigureAwait(false);
 
                 // The returned filename is always the one passed in, whatever the response.
                 return (result?.Responsecode ?? 0, filename);
             }
-            else if (requestParameters is HttpRequestParams a_params)
+            else if (requestParameters is HttpRequestParams httpRequestParams)
             {
-                HttpClientExtended.HttpClientExtendedRequestParams cparameters = new()
+                HttpClientExtended.HttpClientExtendedRequestParams requestParams = new()
                 {
-                    PostParams = a_params.PostParams,
-                    Encoding = a_params.Encoding ?? ParentExtendedLoader.Encoding,
-                    Referer = a_params.Referer,
-                    RequestXMLHttpRequest = a_params.RequestXMLHttpRequest
+                    PostParams = httpRequestParams.PostParams,
+                    Encoding = httpRequestParams.Encoding ?? ParentExtendedLoader.Encoding,
+                    Referer = httpRequestParams.Referer,
+                    RequestXMLHttpRequest = httpRequestParams.RequestXMLHttpRequest
                 };
 
-                if (a_params?.PostParams?.Any() == true)
-                    cparameters.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
+                if (httpRequestParams?.PostParams?.Any() == true)
+                    requestParams.RequestMethod = HttpClientExtended.HttpClientExtendedRequestMethod.Post;
 
-                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, cparameters).ConfigureAwait(false);
+                HttpClientExtended.HttpClientExtendedFileResponse result = await Client.LoadFileAsync(url, filename, requestParams).ConfigureAwait(false);
 
                 return (result?.Responsecode ?? 0, filename);
             }
 
-            HttpClientExtended.HttpClientExtendedFileResponse resultnull = await Client.LoadFileAsync(url, filename, null).ConfigureAwait(false);
+            HttpClientExtended.HttpClientExtendedFileResponse response = await Client.LoadFileAsync(url, filename, null).ConfigureAwait(false);
 
-            return (resultnull?.Responsecode ?? 0, filename);
+            return (response?.Responsecode ?? 0, filename);
         }
 
         public override void Dispose()
