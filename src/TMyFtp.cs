@@ -27,10 +27,8 @@ public class TMyFtp
 			// Without ':' the whole user part becomes the login and the password stays empty.
 			if (ftpPathLogin?.Contains(':') == true)
 			{
-				var temp = MyLibReplacementForHttp.CopyFrom(ftpPathLogin, ":");
-				strPassword = temp;
-				temp = MyLibReplacementForHttp.CopyUntil(ftpPathLogin, ":");
-				strLogin = temp;
+				strPassword = MyLibReplacementForHttp.CopyFrom(ftpPathLogin, ":");
+				strLogin = MyLibReplacementForHttp.CopyUntil(ftpPathLogin, ":");
 			}
 			else
 			{

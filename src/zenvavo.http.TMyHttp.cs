@@ -101,8 +101,7 @@ namespace zenvavo.Http
         /// </summary>
         public static bool GetFile(HttpClient client, string url, string fileName, out int responseCode)
         {
-            var task = client.GetAsync(url);
-            using (var response = task.Result)
+            using (var response = client.GetAsync(url).Result)
             using (var content = response.Content)
             {
                 responseCode = (int)response.StatusCode;
@@ -146,7 +145,7 @@ namespace zenvavo.Http
                     var modifyTime = content?.Headers?.LastModified;
                     // Last-Modified is applied as local time to creation, write and access times
                     // so the file carries the server's date.
-                    if (modifyTime.HasValue && modifyTime.HasValue)
+                    if (modifyTime.HasValue)
                     {
                         var _dateTime = modifyTime.GetValueOrDefault();
                         if (_dateTime.LocalDateTime > DateTime.MinValue)
@@ -167,8 +166,7 @@ namespace zenvavo.Http
         }
         public static bool GetFileAddExtensionFromResponse(HttpClient client, string url, ref string fileName, out int responseCode)
         {
-            var task = client.GetAsync(url);
-            using (var response = task.Result)
+            using (var response = client.GetAsync(url).Result)
             using (var content = response.Content)
             {
                 responseCode = (int)response.StatusCode;
@@ -498,14 +496,12 @@ namespace zenvavo.Http
 
         public static string GetVia_HttpProxy(string aUrl, string aProxy)
         {
-            string str = "";
             // The false argument means local addresses also go through the proxy.
             var proxy = new WebProxy(aProxy, false);
             proxy.UseDefaultCredentials = false;
 
             using var httpclient = TMyHttp.InitHttpClient(proxy: proxy);
-            str = GetUrl(httpclient, aUrl, out _, null);
-            return str;
+            return GetUrl(httpclient, aUrl, out _, null);
         }
         public static string PostUrl(string aUrl, params Tuple<string, string>[] aPostParams)
         {
