@@ -36,7 +36,7 @@ public abstract class Loader2Abstract : IHttpLoader2, IDisposable, IAsyncDisposa
         // requery is pooled good requests per disposed instance, counting only instances that had
         // at least one success; e.g. 30 good over 3 disposed instances prints 10.00. The divisor
         // falls back to 1 so it never divides by zero.
-        return $"loader: {Name}, waitlist: {StatWaitList}, cached: {StatInstancesCache}, requery: {((float)StatGoodRequests/(float)((StatInstancesDisposed>0)?StatInstancesDisposed:1)):F2}";
+        return $"loader: {Name}, waitlist: {StatWaitList}, cached: {StatInstancesCache}, requery: {((float)StatGoodRequests/((StatInstancesDisposed>0)?StatInstancesDisposed:1)):F2}";
     }
 
     public virtual void ReportBadRequest(int taskIdentifier)

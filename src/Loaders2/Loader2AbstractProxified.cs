@@ -51,7 +51,7 @@ namespace zenvavo.Http.Loaders2
                 var sum = positiveValue + negativeValue;
                 if (sum > 0)
                 {
-                    return $"{header}: {positiveValue} / {negativeValue} ({((float)positiveValue / (float)sum):P1})";
+                    return $"{header}: {positiveValue} / {negativeValue} ({((float)positiveValue / sum):P1})";
                 }
                 else
                 {
@@ -151,8 +151,7 @@ namespace zenvavo.Http.Loaders2
             pdata.Proxy = Proxies.GetRandom();
             pdata.Useragent = GetUserAgent();            
 
-            // The base result is already complete, so reading Result does not block.
-            return Task.FromResult(result.Result);
+            return result;
         }
     }
 }
